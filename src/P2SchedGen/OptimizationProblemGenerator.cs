@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
-using System.Diagnostics;
 
 using SchedulingWithAlternatives.SchedulingModels;
 
@@ -73,7 +72,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
 
         protected int ProcessingTimeMax
         {
-            get { return settings.NumberOfResourcesMax; }
+            get { return settings.ProcessingTimeMax; }
         }
 
         protected double ReleaseTimeFactor
