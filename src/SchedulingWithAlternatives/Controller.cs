@@ -79,7 +79,7 @@ namespace SchedulingWithAlternatives
             OptimizationProblemGenerator probGen = new OptimizationProblemGenerator();
             GeneratorSettingsRcpsp generatorSettings = new GeneratorSettingsRcpsp(settingsFilePath);
             generatorSettings.LoadSettings();
-            probGen.GenerateInstances(outputDirectoryPath, false, generatorSettings);
+            probGen.GenerateInstances(outputDirectoryPath, settingsProvider.GetBoolValueFromAppSettings("EvaluateInstances"), generatorSettings);
         }
 
         protected void GenerateIppsInstances(string settingsFilePath)

@@ -98,6 +98,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         public void EvaluateInstances(string instancesPath, ISettings settings)
         {
             string[] fileNames = Directory.GetFiles(instancesPath, "*.txt");
+            Array.Sort(fileNames);
             int numberOfFiles = fileNames.Length, numberOfInstances = 0;
             Regex regExp = new Regex(@"rcpsp_\d+\.txt");
             for (int i = 0; i < numberOfFiles; i++)
