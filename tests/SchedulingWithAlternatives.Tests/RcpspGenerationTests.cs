@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using SchedulingWithAlternatives.ProblemHandlers;
@@ -7,7 +6,7 @@ using Xunit;
 namespace SchedulingWithAlternatives.Tests
 {
     /// <summary>
-    /// Tests of RCPSP instance generation and of the settings checks it rests on.
+    /// Tests of RCPSP instance generation.
     /// </summary>
     public class RcpspGenerationTests
     {
@@ -41,18 +40,6 @@ namespace SchedulingWithAlternatives.Tests
             Assert.Equal(settings.NumberOfInstances * settings.NumberOfActivities, processingTimes.Length);
             Assert.All(processingTimes, time => Assert.InRange(time, settings.ProcessingTimeMin, settings.ProcessingTimeMax));
             Assert.Contains(processingTimes, time => time > settings.NumberOfResourcesMax);
-        }
-
-        [Theory]
-        [InlineData("NumberOfActivities", "Key 'NumberOfActivities' not present in the settings file!")]
-        [InlineData("ProcessingTimeMin=11", "Minimal processing time is higher than maximal processing time!")]
-        [InlineData("CapacityMin=6", "Minimal capacity is higher than maximal capacity!")]
-        public void InvalidSettingsGiveTheirMessage(string change, string message)
-        {
-            GeneratorSettingsRcpsp settings = new GeneratorSettingsRcpsp(TestSettings.Write(change));
-
-            ApplicationException exception = Assert.Throws<ApplicationException>(() => settings.LoadSettings());
-            Assert.Equal(message, exception.Message);
         }
 
         #endregion

@@ -66,7 +66,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 throw new ApplicationException("Key '" + key + "' not present in the settings file!");
 
             List<int> initialSchedulerIds = new List<int>();
-            MatchCollection matchCollection = Regex.Matches(this.keyValueDictionary[key], @"\d");
+            MatchCollection matchCollection = Regex.Matches(this.keyValueDictionary[key], @"\d+");
 
             for (int i = 0; i < matchCollection.Count; i++)
             {
