@@ -138,7 +138,8 @@ static void GenerateOneInstance(FILE *file)
     int operationsMax = GetInt("OperationsPerPartMax");
     int timeMin = GetInt("ProcessingTimeMin"), timeMax = GetInt("ProcessingTimeMax");
     int maxValue = GetInt("MaxValue");
-    const char *groupType = GetString("MachineGroupType");
+    int uniformMachines = strcasecmp(GetString("MachineGroupType"), "QM") == 0;
+    int unrelatedMachines = strcasecmp(GetString("MachineGroupType"), "RM") == 0;
 
     /* Machine groups: machines of group g are groupFirst[g] .. groupFirst[g+1]-1. */
     int *groupFirst = malloc((numberOfGroups + 1) * sizeof(int));
@@ -167,9 +168,9 @@ static void GenerateOneInstance(FILE *file)
         for (int m = groupFirst[group]; m < groupFirst[group + 1]; m++)
         {
             int time = baseTime;
-            if (strcasecmp(groupType, "QM") == 0)
+            if (uniformMachines)
                 time = (int)fmax(timeMin, ceil(baseTime / speeds[m]));
-            else if (strcasecmp(groupType, "RM") == 0)
+            else if (unrelatedMachines)
                 time = GetRandom(timeMin, timeMax);
             if (time > longestTimes[o])
                 longestTimes[o] = time;
@@ -306,13 +307,13 @@ void generateTests(void)
     char path[2 * MAX_LINE];
     const char *directory = GetString("OutputDirectory");
     size_t length = strlen(directory);
+    const char *separator = length && (directory[length - 1] == '/' || directory[length - 1] == '\\') ? "" : "/";
     int numberOfInstances = GetInt("NumberOfInstances");
     int size = snprintf(NULL, 0, "%d", numberOfInstances);
     srand((unsigned)time(NULL));
 
     for (int n = 1; n <= numberOfInstances; n++)
     {
-        const char *separator = length && (directory[length - 1] == '/' || directory[length - 1] == '\\') ? "" : "/";
         snprintf(path, sizeof(path), "%s%sipps_%0*d.txt", directory, separator, size, n);
         printf("Generating instance: ipps_%0*d\n", size, n);
         fflush(stdout);
