@@ -434,7 +434,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 int[] pairId = GetRandomPairOfActivities(randomActivitiesIds, activitiesIdsCounter, true);
 
                 activitiesIdsCounter = activitiesIdsCounter + 2;
-                optimizationProblem.AddTimeLag(pairId[0], pairId[1], positiveTimeLagsRand[positiveTimeLagsCounter]);
+                optimizationProblem.AddTimeLag(pairId[0], pairId[1], positiveTimeLagsRand[timeLagsCounter + positiveTimeLagsCounter]);
             }     
             for (; negativeTimeLagsCounter < numberOfAdditionalNegativeTimeLags; negativeTimeLagsCounter++)
             {      
@@ -686,7 +686,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
             {
                 int nodeId = orderOfActivities[i];
 
-                if (((OptimizationProblem)optimizationProblem).Ntna.InLabels[i] == true)
+                if (((OptimizationProblem)optimizationProblem).Ntna.InLabels[nodeId] == true)
                 {
                     meth = new MinMaxDelegate(Math.Min);
                     minOrMax = this.settings.MaxValue;

@@ -37,7 +37,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         public void LoadInstance(string filePath, ISettings settings)
         {
             this.settings = settings;
-            using (FileStream fs = File.Open(filePath, FileMode.Open))
+            using (FileStream fs = File.Open(filePath, FileMode.Open, FileAccess.Read))
             {
                 UTF8Encoding uTF8 = new UTF8Encoding();
                 byte[] b = new byte[fs.Length];

@@ -25,7 +25,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 return min;
             }
 
-            int r = this.randomVector.Next(min - 1, max + 1);
+            int r = this.randomVector.Next(min, max + 1);
             if (r < min)
             {
                 r = min;
@@ -58,7 +58,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
 
             for (int i = 0; i < n; i++)
             {
-                int v = this.randomVector.Next(min - 1, max + 1);
+                int v = this.randomVector.Next(min, max + 1);
                 if (v < min)
                 {
                     v = min;

@@ -5,18 +5,19 @@ namespace SchedulingWithAlternatives.SchedulingModels
     class ChangeoverTimes
     {
         protected int[][,] chot;
-        protected Dictionary<int, int> activitiesDictionary;
+        protected Dictionary<int, int>[] activitiesDictionary;
         protected bool useChangeoverTimes;
 
         public ChangeoverTimes(int numberOfResources, bool useChangeoverTimes)
         {
             this.useChangeoverTimes = useChangeoverTimes;
             this.chot = new int[numberOfResources][,];
-            this.activitiesDictionary = new Dictionary<int, int>();
+            this.activitiesDictionary = new Dictionary<int, int>[numberOfResources];
 
             for (int i = 0; i < numberOfResources; i++)
             {
                 this.chot[i] = new int[0, 0];
+                this.activitiesDictionary[i] = new Dictionary<int, int>();
             }
         }
 
@@ -29,15 +30,15 @@ namespace SchedulingWithAlternatives.SchedulingModels
                     return 0;
                 }
 
-                int activityIndex1 = this.activitiesDictionary[activityId1];
-                int activityIndex2 = this.activitiesDictionary[activityId2];
+                int activityIndex1 = this.activitiesDictionary[resourceIndex][activityId1];
+                int activityIndex2 = this.activitiesDictionary[resourceIndex][activityId2];
                 return this.chot[resourceIndex][activityIndex1, activityIndex2];
             }
 
             set
             {
-                int activityIndex1 = this.activitiesDictionary[activityId1];
-                int activityIndex2 = this.activitiesDictionary[activityId2];
+                int activityIndex1 = this.activitiesDictionary[resourceIndex][activityId1];
+                int activityIndex2 = this.activitiesDictionary[resourceIndex][activityId2];
                 this.chot[resourceIndex][activityIndex1, activityIndex2] = value;
             }
         }
@@ -52,7 +53,7 @@ namespace SchedulingWithAlternatives.SchedulingModels
             this.chot[resourceIndex] = new int[activitiesIds.Length, activitiesIds.Length];
             for (int i = 0; i < activitiesIds.Length; i++)
             {
-                this.activitiesDictionary.Add(activitiesIds[i], i);
+                this.activitiesDictionary[resourceIndex].Add(activitiesIds[i], i);
             }
         }
 

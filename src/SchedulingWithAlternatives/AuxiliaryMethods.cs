@@ -185,6 +185,7 @@ namespace SchedulingWithAlternatives
         {
             int numberOfIndices = matrix.GetLength(0);
             int[] labels = InitializeIntArray(numberOfIndices, maxValue);
+            int[] numbersOfArcs = new int[numberOfIndices];
             labels[source] = 0;
             HashSet<int> vertices = new HashSet<int>();
             vertices.Add(source);
@@ -198,6 +199,11 @@ namespace SchedulingWithAlternatives
                     if (labels[end] > labels[startIndex] + matrix[startIndex, end])
                     {
                         labels[end] = labels[startIndex] + matrix[startIndex, end];
+                        numbersOfArcs[end] = numbersOfArcs[startIndex] + 1;
+                        if (numbersOfArcs[end] >= numberOfIndices)
+                        {
+                            throw new ApplicationException("There is a cycle in the schedule!");
+                        }
                         if (!vertices.Contains(end))
                         {
                             vertices.Add(end);

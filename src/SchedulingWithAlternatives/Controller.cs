@@ -42,9 +42,11 @@ namespace SchedulingWithAlternatives
                 Console.WriteLine("Press any key to continue...");
                 Console.ReadKey();
             }
-            catch
+            catch (Exception exc)
             {
                 Console.WriteLine("Unexpected exception during instances generation!");
+                Console.WriteLine(exc.GetType().Name + ": " + exc.Message);
+                Environment.ExitCode = 1;
                 Console.WriteLine("Press any key to continue...");
                 Console.ReadKey();
             }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using SchedulingWithAlternatives.ProblemHandlers;
@@ -78,13 +79,44 @@ namespace SchedulingWithAlternatives.Tests
                 "1", "0 0 0 " + settings.MaxValue + " 0", ""
             });
 
+            // A copy whose name is not rcpsp_<n>.txt is not evaluated.
+            File.Copy(folder + "rcpsp_1.txt", folder + "rcpsp_1_copy.txt");
+
             OptimizationProblemEvaluator evaluator = new OptimizationProblemEvaluator();
             evaluator.EvaluateInstances(folder, settings);
 
             string[] row = File.ReadAllLines(folder + "Properties.txt")[1].Split('\t').Where(cell => cell.Length > 0).ToArray();
-            Assert.Equal(new[] { "1", "2", "5.50" }, new[] { row[3], row[4], row[5] });
+            Assert.Equal(new[] { "1", "2", "5.50", "94.00" }, new[] { row[3], row[4], row[5], row[9] });
             Assert.Equal(5, evaluator.MinNumberOfActivitiesInProcessPlan);
             Assert.Equal(6, evaluator.MaxNumberOfActivitiesInProcessPlan);
+        }
+
+        [Fact]
+        public void AlternativeWithAnEmptyBranchIsNotNested()
+        {
+            string settingsFilePath = TestSettings.Write();
+            string instancePath = Path.Combine(Path.GetDirectoryName(settingsFilePath), "rcpsp_1.txt");
+            GeneratorSettingsRcpsp settings = new GeneratorSettingsRcpsp(settingsFilePath);
+            settings.LoadSettings();
+            // Activity 0 opens an alternative of branch {1} and an empty branch, activity 2 closes it.
+            File.WriteAllLines(instancePath, new[]
+            {
+                "1", "2", "",
+                "3",
+                "0 1 0 1 2 0 100 100 1 ",
+                "1 1 0 1 3 0 100 100 1 ",
+                "2 1 0 1 1 0 100 100 1 ",
+                "",
+                "1", "0 3",
+                "0 0 0 0 1 2 1 0 2 0 0",
+                "1 1 0 0 0 1 2 0 0",
+                "2 2 0 1 0 0 0",
+                "",
+                "1", "0 0 0 " + settings.MaxValue + " 0", ""
+            });
+
+            ApplicationException exception = Assert.Throws<ApplicationException>(() => new OptimizationProblemHandler().LoadInstance(instancePath, settings));
+            Assert.Equal("Instance is not nested!", exception.Message);
         }
 
         #endregion

@@ -42,6 +42,17 @@ namespace SchedulingWithAlternatives.Tests
             Assert.Contains(processingTimes, time => time > settings.NumberOfResourcesMax);
         }
 
+        [Fact]
+        public void RandomDrawsTakeEveryValueEquallyOften()
+        {
+            RandomGenerator randomGenerator = new RandomGenerator(1);
+            int[] draws = randomGenerator.GetRandomArray(1, 2, 10000)
+                .Concat(Enumerable.Range(0, 10000).Select(i => randomGenerator.GetRandom(1, 2))).ToArray();
+
+            Assert.All(draws, draw => Assert.InRange(draw, 1, 2));
+            Assert.InRange(draws.Count(draw => draw == 1), 9500, 10500);
+        }
+
         #endregion
     }
 }

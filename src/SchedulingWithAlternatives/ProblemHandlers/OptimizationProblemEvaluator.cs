@@ -121,7 +121,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
             foreach (string fileName in fileNames)
             {
                 currentFileName = Path.GetFileName(fileName);
-                if (currentFileName.Contains("rcpsp_"))
+                if (regExp.IsMatch(fileName))
                 {
                     Console.WriteLine("Evaluating " + currentFileName);
                     settings.LoadSettings();
@@ -141,7 +141,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
             double[] averageOfInstanceData = GetColumnsAverage(instancesProperties);
             output += "Average:\t" + ConvertToFormatedString(averageOfInstanceData, "-ddddddddddd");
 
-            using (FileStream outputStream = File.Create(instancesPath + "Properties.txt"))
+            using (FileStream outputStream = File.Create(Path.Combine(instancesPath, "Properties.txt")))
             {
                 using (StreamWriter outputWriter = new StreamWriter(outputStream))
                 {
@@ -158,6 +158,9 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         /// <returns>The average number of activities per process plan.</returns>
         public double GetAverageNumberOfActivitiesPerProcessPlan(IOptimizationProblem optProblem)
         {
+            optimizationProblem = (OptimizationProblem)optProblem;
+            numberOfActivities = optimizationProblem.Activities.Length;
+
             EnumerateAllProcessPlans();
 
             CalculateNumberOfActivitiesInProcessPlans();
@@ -340,6 +343,11 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                         activityReleaseTimes[activityIndex] = activityReleaseTimes[predecessorId] + optimizationProblem.TimeLags[predecessorId, activityIndex];
                     }
                 }
+            }
+
+            for (int activityIndex = numberOfActivities - 1; activityIndex >= 0; activityIndex--)
+            {
+                Activity currentProcessedActivity = (Activity)optimizationProblem.Activities[activityIndex];
 
                 // set due dates (latest finish times)
                 foreach (int successorId in currentProcessedActivity.SuccessorsIds)
@@ -574,7 +582,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
 
         protected double[] GetColumnsAverage(double[][] values)
         {
-            int numberOfRows = values.GetLength(0), numberOfColumns = values[0].GetLength(0);
+            int numberOfRows = values.GetLength(0), numberOfColumns = OptimizationProblemEvaluator.NumberOfProperties;
             double[] sums = new double[numberOfColumns];
             double[] averages = new double[numberOfColumns];
 
@@ -670,7 +678,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 int activityId = indexing[index];
                 MinMaxDelegate selectTime;
                 int earliestStart;
-                if (optimizationProblem.Ntna.InLabels[index])
+                if (optimizationProblem.Ntna.InLabels[activityId])
                 {
                     selectTime = new MinMaxDelegate(Math.Min);
                     earliestStart = Int32.MaxValue;

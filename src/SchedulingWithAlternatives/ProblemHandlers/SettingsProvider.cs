@@ -66,7 +66,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 throw new ApplicationException("Key '" + key + "' not present in the settings file!");
 
             List<int> initialSchedulerIds = new List<int>();
-            MatchCollection matchCollection = Regex.Matches(this.keyValueDictionary[key], @"\d+");
+            MatchCollection matchCollection = Regex.Matches(this.keyValueDictionary[key], @"-?\d+");
 
             for (int i = 0; i < matchCollection.Count; i++)
             {
@@ -106,6 +106,9 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 throw new ApplicationException("Key '" + key + "' not present in the settings file!");
 
             string path = this.keyValueDictionary[key];
+
+            if (path.Length == 0)
+                throw new ApplicationException("Key '" + key + "' has no value in the settings file!");
 
             // Ensure the directory ending is appropriate
             char lastSymbol = path[path.Length - 1];

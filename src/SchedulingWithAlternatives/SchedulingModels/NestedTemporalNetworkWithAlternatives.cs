@@ -462,7 +462,7 @@ namespace SchedulingWithAlternatives.SchedulingModels
                     // if node has inLabel, then his successors belong to the 
                     // nearest open alternative of his predecessor
                     if (this.InLabels[j] == true)
-                        this.NearestOpenAlts[j] = this.NearestOpenAlts[this.NearestOpenAlts[nodeIndex]];
+                        this.NearestOpenAlts[j] = nearestOpenAlternative < 0 ? -1 : this.NearestOpenAlts[nearestOpenAlternative];
                     else
                         this.NearestOpenAlts[j] = nearestOpenAlternative;
                 }
@@ -490,7 +490,7 @@ namespace SchedulingWithAlternatives.SchedulingModels
                     // if node has outLabel, then his predecessors belong to the 
                     // nearest close alternative of his successor
                     if (this.OutLabels[j] == true)
-                        this.NearestCloseAlts[j] = this.NearestCloseAlts[this.NearestCloseAlts[nodeIndex]];
+                        this.NearestCloseAlts[j] = nearestCloseAlternative < 0 ? -1 : this.NearestCloseAlts[nearestCloseAlternative];
                     else
                         this.NearestCloseAlts[j] = nearestCloseAlternative;
                 }
