@@ -26,10 +26,6 @@ namespace SchedulingWithAlternatives.ProblemHandlers
             }
 
             int r = this.randomVector.Next(min, max + 1);
-            if (r < min)
-            {
-                r = min;
-            }
             if (r > max)
             {
                 r = max;
@@ -59,10 +55,6 @@ namespace SchedulingWithAlternatives.ProblemHandlers
             for (int i = 0; i < n; i++)
             {
                 int v = this.randomVector.Next(min, max + 1);
-                if (v < min)
-                {
-                    v = min;
-                }
                 if (v > max)
                 {
                     v = max;
