@@ -97,7 +97,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         /// <summary>
         /// Percentage rate indicating the 'strength' of sequence structure.
         /// </summary>
-        public int SeqeunceRatio { get; protected set; }
+        public int SequenceRatio { get; protected set; }
 
         /// <summary>
         /// Percentage rate indicating the 'strength' of alternative branching structure.
@@ -112,22 +112,22 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         /// </summary>
         public void LoadSettings()
         {
-            SettingsProvider onSettingsFile = new SettingsProvider(filePath);
+            SettingsProvider settingsProvider = new SettingsProvider(filePath);
 
             try 
             {  
-                this.MinValue = onSettingsFile.GetIntValueFromAppSettings("MinValue");
-                this.MaxValue = onSettingsFile.GetIntValueFromAppSettings("MaxValue");
-                this.NumberOfInstances = onSettingsFile.GetIntValueFromAppSettings("NumberOfInstances");
-                this.ProcessingTimeMin = onSettingsFile.GetIntValueFromAppSettings("ProcessingTimeMin");
-                this.ProcessingTimeMax = onSettingsFile.GetIntValueFromAppSettings("ProcessingTimeMax");
-                this.ReleaseTimeFactor = onSettingsFile.GetDoubleValueFromAppSettings("ReleaseTimeFactor");
-                this.DuedateFactor = onSettingsFile.GetDoubleValueFromAppSettings("DuedateFactor");
-                this.TardinessCostLow = onSettingsFile.GetIntValueFromAppSettings("TardinessCostLow");
-                this.TardinessCostMiddle = onSettingsFile.GetIntValueFromAppSettings("TardinessCostMiddle");
-                this.TardinessCostHigh = onSettingsFile.GetIntValueFromAppSettings("TardinessCostHigh");
-                this.SeqeunceRatio = onSettingsFile.GetIntValueFromAppSettings("SequenceRatio");
-                this.AlternativeRatio = onSettingsFile.GetIntValueFromAppSettings("AlternativeRatio");
+                this.MinValue = settingsProvider.GetIntValueFromAppSettings("MinValue");
+                this.MaxValue = settingsProvider.GetIntValueFromAppSettings("MaxValue");
+                this.NumberOfInstances = settingsProvider.GetIntValueFromAppSettings("NumberOfInstances");
+                this.ProcessingTimeMin = settingsProvider.GetIntValueFromAppSettings("ProcessingTimeMin");
+                this.ProcessingTimeMax = settingsProvider.GetIntValueFromAppSettings("ProcessingTimeMax");
+                this.ReleaseTimeFactor = settingsProvider.GetDoubleValueFromAppSettings("ReleaseTimeFactor");
+                this.DuedateFactor = settingsProvider.GetDoubleValueFromAppSettings("DuedateFactor");
+                this.TardinessCostLow = settingsProvider.GetIntValueFromAppSettings("TardinessCostLow");
+                this.TardinessCostMiddle = settingsProvider.GetIntValueFromAppSettings("TardinessCostMiddle");
+                this.TardinessCostHigh = settingsProvider.GetIntValueFromAppSettings("TardinessCostHigh");
+                this.SequenceRatio = settingsProvider.GetIntValueFromAppSettings("SequenceRatio");
+                this.AlternativeRatio = settingsProvider.GetIntValueFromAppSettings("AlternativeRatio");
             }
             catch(FormatException)
             {
@@ -234,7 +234,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         /// </summary>
         protected void CheckStructureProperties()
         {
-            if (this.SeqeunceRatio < 0 || this.SeqeunceRatio > 100)
+            if (this.SequenceRatio < 0 || this.SequenceRatio > 100)
             {
                 throw new ApplicationException("Sequence ratio must be integer from interval <0,100>!");
             }

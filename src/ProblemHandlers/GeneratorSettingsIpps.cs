@@ -120,28 +120,28 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         new public void LoadSettings()
         {
             base.LoadSettings();
-            SettingsProvider onSettingsFile = new SettingsProvider(this.filePath);
+            SettingsProvider settingsProvider = new SettingsProvider(this.filePath);
 
             try
             {
-                this.NumberOfMachineGroups = onSettingsFile.GetIntValueFromAppSettings("NumberOfMachineGroups");
-                this.NumberOfMachinesPerGroupMin = onSettingsFile.GetIntValueFromAppSettings("NumberOfMachinesPerGroupMin");
-                this.NumberOfMachinesPerGroupMax = onSettingsFile.GetIntValueFromAppSettings("NumberOfMachinesPerGroupMax");
-                this.MachineGroupType = onSettingsFile.GetStringValueFromAppSettings("MachineGroupType");
-                this.NumberOfOperations = onSettingsFile.GetIntValueFromAppSettings("NumberOfOperations");
-                this.NumberOfPartTypes = onSettingsFile.GetIntValueFromAppSettings("NumberOfPartTypes");
-                this.OperationsPerPartMin = onSettingsFile.GetIntValueFromAppSettings("OperationsPerPartMin");
-                this.OperationsPerPartMax = onSettingsFile.GetIntValueFromAppSettings("OperationsPerPartMax");
-                this.RoutesPerPartMin = onSettingsFile.GetIntValueFromAppSettings("RoutesPerPartMin");
-                this.RoutesPerPartMax = onSettingsFile.GetIntValueFromAppSettings("RoutesPerPartMax");
-                this.NumberOfProducts = onSettingsFile.GetIntValueFromAppSettings("NumberOfProducts");
-                this.PartTypesPerProductMin = onSettingsFile.GetIntValueFromAppSettings("PartTypesPerProductMin");
-                this.PartTypesPerProductMax = onSettingsFile.GetIntValueFromAppSettings("PartTypesPerProductMax");
-                this.BOMsPerProductMin = onSettingsFile.GetIntValueFromAppSettings("BOMsPerProductMin");
-                this.BOMsPerProductMax = onSettingsFile.GetIntValueFromAppSettings("BOMsPerProductMax");
-                this.PartsPerBOMMin = onSettingsFile.GetIntValueFromAppSettings("PartsPerBOMMin");
-                this.PartsPerBOMMax = onSettingsFile.GetIntValueFromAppSettings("PartsPerBOMMax");
-                this.NumberOfOrdersPerProduct = onSettingsFile.GetIntArrayFromAppSettings("NumberOfOrdersPerProduct");
+                this.NumberOfMachineGroups = settingsProvider.GetIntValueFromAppSettings("NumberOfMachineGroups");
+                this.NumberOfMachinesPerGroupMin = settingsProvider.GetIntValueFromAppSettings("NumberOfMachinesPerGroupMin");
+                this.NumberOfMachinesPerGroupMax = settingsProvider.GetIntValueFromAppSettings("NumberOfMachinesPerGroupMax");
+                this.MachineGroupType = settingsProvider.GetStringValueFromAppSettings("MachineGroupType");
+                this.NumberOfOperations = settingsProvider.GetIntValueFromAppSettings("NumberOfOperations");
+                this.NumberOfPartTypes = settingsProvider.GetIntValueFromAppSettings("NumberOfPartTypes");
+                this.OperationsPerPartMin = settingsProvider.GetIntValueFromAppSettings("OperationsPerPartMin");
+                this.OperationsPerPartMax = settingsProvider.GetIntValueFromAppSettings("OperationsPerPartMax");
+                this.RoutesPerPartMin = settingsProvider.GetIntValueFromAppSettings("RoutesPerPartMin");
+                this.RoutesPerPartMax = settingsProvider.GetIntValueFromAppSettings("RoutesPerPartMax");
+                this.NumberOfProducts = settingsProvider.GetIntValueFromAppSettings("NumberOfProducts");
+                this.PartTypesPerProductMin = settingsProvider.GetIntValueFromAppSettings("PartTypesPerProductMin");
+                this.PartTypesPerProductMax = settingsProvider.GetIntValueFromAppSettings("PartTypesPerProductMax");
+                this.BOMsPerProductMin = settingsProvider.GetIntValueFromAppSettings("BOMsPerProductMin");
+                this.BOMsPerProductMax = settingsProvider.GetIntValueFromAppSettings("BOMsPerProductMax");
+                this.PartsPerBOMMin = settingsProvider.GetIntValueFromAppSettings("PartsPerBOMMin");
+                this.PartsPerBOMMax = settingsProvider.GetIntValueFromAppSettings("PartsPerBOMMax");
+                this.NumberOfOrdersPerProduct = settingsProvider.GetIntArrayFromAppSettings("NumberOfOrdersPerProduct");
             }
             catch (FormatException)
             {

@@ -138,30 +138,30 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         new public void LoadSettings()
         {
             base.LoadSettings();
-            SettingsProvider onSettingsFile = new SettingsProvider(this.filePath);
+            SettingsProvider settingsProvider = new SettingsProvider(this.filePath);
 
             try
             {
-                this.NumberOfActivities = onSettingsFile.GetIntValueFromAppSettings("NumberOfActivities");
-                this.NumberOfResourcesMin = onSettingsFile.GetIntValueFromAppSettings("NumberOfResourcesMin");
-                this.NumberOfResourcesMax = onSettingsFile.GetIntValueFromAppSettings("NumberOfResourcesMax");
-                this.CapacityMin = onSettingsFile.GetIntValueFromAppSettings("CapacityMin");
-                this.CapacityMax = onSettingsFile.GetIntValueFromAppSettings("CapacityMax");
-                this.DeadlineFactor = onSettingsFile.GetDoubleValueFromAppSettings("DeadlineFactor");
-                this.DemandMin = onSettingsFile.GetIntValueFromAppSettings("DemandMin");
-                this.DemandMax = onSettingsFile.GetIntValueFromAppSettings("DemandMax");
-                this.ProcessingCostMin = onSettingsFile.GetIntValueFromAppSettings("ProcessingCostMin");
-                this.ProcessingCostMax = onSettingsFile.GetIntValueFromAppSettings("ProcessingCostMax");
-                this.ParallelBranchesMin = onSettingsFile.GetIntValueFromAppSettings("ParallelBranchesMin");
-                this.ParallelBranchesMax = onSettingsFile.GetIntValueFromAppSettings("ParallelBranchesMax");
-                this.AlternativeBranchesMin = onSettingsFile.GetIntValueFromAppSettings("AlternativeBranchesMin");
-                this.AlternativeBranchesMax = onSettingsFile.GetIntValueFromAppSettings("AlternativeBranchesMax");
-                this.PositiveTimeLagsRatio = onSettingsFile.GetIntValueFromAppSettings("PositiveTimeLagsRatio");
-                this.NegativeTimeLagsRatio = onSettingsFile.GetIntValueFromAppSettings("NegativeTimeLagsRatio");
-                this.PositiveTimeLagMin = onSettingsFile.GetIntValueFromAppSettings("PositiveTimeLagMin");
-                this.PositiveTimeLagMax = onSettingsFile.GetIntValueFromAppSettings("PositiveTimeLagMax");
-                this.NegativeTimeLagMin = onSettingsFile.GetIntValueFromAppSettings("NegativeTimeLagMin");
-                this.NegativeTimeLagMax = onSettingsFile.GetIntValueFromAppSettings("NegativeTimeLagMax");
+                this.NumberOfActivities = settingsProvider.GetIntValueFromAppSettings("NumberOfActivities");
+                this.NumberOfResourcesMin = settingsProvider.GetIntValueFromAppSettings("NumberOfResourcesMin");
+                this.NumberOfResourcesMax = settingsProvider.GetIntValueFromAppSettings("NumberOfResourcesMax");
+                this.CapacityMin = settingsProvider.GetIntValueFromAppSettings("CapacityMin");
+                this.CapacityMax = settingsProvider.GetIntValueFromAppSettings("CapacityMax");
+                this.DeadlineFactor = settingsProvider.GetDoubleValueFromAppSettings("DeadlineFactor");
+                this.DemandMin = settingsProvider.GetIntValueFromAppSettings("DemandMin");
+                this.DemandMax = settingsProvider.GetIntValueFromAppSettings("DemandMax");
+                this.ProcessingCostMin = settingsProvider.GetIntValueFromAppSettings("ProcessingCostMin");
+                this.ProcessingCostMax = settingsProvider.GetIntValueFromAppSettings("ProcessingCostMax");
+                this.ParallelBranchesMin = settingsProvider.GetIntValueFromAppSettings("ParallelBranchesMin");
+                this.ParallelBranchesMax = settingsProvider.GetIntValueFromAppSettings("ParallelBranchesMax");
+                this.AlternativeBranchesMin = settingsProvider.GetIntValueFromAppSettings("AlternativeBranchesMin");
+                this.AlternativeBranchesMax = settingsProvider.GetIntValueFromAppSettings("AlternativeBranchesMax");
+                this.PositiveTimeLagsRatio = settingsProvider.GetIntValueFromAppSettings("PositiveTimeLagsRatio");
+                this.NegativeTimeLagsRatio = settingsProvider.GetIntValueFromAppSettings("NegativeTimeLagsRatio");
+                this.PositiveTimeLagMin = settingsProvider.GetIntValueFromAppSettings("PositiveTimeLagMin");
+                this.PositiveTimeLagMax = settingsProvider.GetIntValueFromAppSettings("PositiveTimeLagMax");
+                this.NegativeTimeLagMin = settingsProvider.GetIntValueFromAppSettings("NegativeTimeLagMin");
+                this.NegativeTimeLagMax = settingsProvider.GetIntValueFromAppSettings("NegativeTimeLagMax");
 
                 this.ChangeoverMin = 0;
                 this.ChangeoverMax = 0;

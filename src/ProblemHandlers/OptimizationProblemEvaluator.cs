@@ -24,7 +24,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         #endregion
 
         #region Auto-properties
-        public double ResourceConstraitness { get; protected set; }
+        public double ResourceConstraintness { get; protected set; }
 
         public double AverageOrderStrength { get; protected set; }
 
@@ -189,7 +189,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
             values[instanceNumber][5] = AverageNumberOfActivitiesInProcessPlan;
             values[instanceNumber][6] = MaximalNestedLevel;
             values[instanceNumber][7] = optimizationProblem.Resources.Length;
-            values[instanceNumber][8] = ResourceConstraitness;
+            values[instanceNumber][8] = ResourceConstraintness;
             values[instanceNumber][9] = AverageActivitySlack;
             values[instanceNumber][10] = (double)CriticalPathLength;
             values[instanceNumber][11] = (double)ResourceScheduleLength;
@@ -247,7 +247,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                     numberOfUsedResources++;
                 }
             }
-            ResourceConstraitness = totalRC / numberOfUsedResources;
+            ResourceConstraintness = totalRC / numberOfUsedResources;
         }
 
         protected void CalculateAverageOrderStrength()
@@ -388,20 +388,20 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 numberOfPlans *= currentAlternativeActivity.SuccessorsIds.Length;
             }
             
-            List<int[]> allCombinatios = new List<int[]>(numberOfPlans);
+            List<int[]> allCombinations = new List<int[]>(numberOfPlans);
             int[] nextCombination = new int[numAllAlternativeBranchings];
             for (int i = 0; i < numAllAlternativeBranchings; i++)
             {
                 nextCombination[i] = 0;
             }
-            allCombinatios.Add(nextCombination);
+            allCombinations.Add(nextCombination);
 
             for (int i = 0; i < numberOfPlans - 1; i++)
             {
-                allCombinatios.Add(this.GetNextCombination(allCombinatios.Last()));
+                allCombinations.Add(this.GetNextCombination(allCombinations.Last()));
             }
 
-            return allCombinatios.ToArray();
+            return allCombinations.ToArray();
         }
 
         protected int[] GetNextCombination(int[] currentCombination)
@@ -453,28 +453,28 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         }
 
         protected void ReduceToFeasibleCombination(
-            int[] currentCombiantion,
+            int[] currentCombination,
             Dictionary<int, int> dictionaryOfAltBorders,
             Dictionary<int, AlternativeBranching> dictionaryOfBranchings)
         {
-            for (int i = 0; i < currentCombiantion.Length; i++)
+            for (int i = 0; i < currentCombination.Length; i++)
             {
                 int currentBranchingIndex = optimizationProblem.Ntna.AllAlternativeBorders[i][0];
                 int nearestOpenAltId = optimizationProblem.Activities[currentBranchingIndex].NearestOpenAltId;
                 if (nearestOpenAltId >= 0)
                 {
                     int nearestOpenAltIndex = dictionaryOfAltBorders[nearestOpenAltId];
-                    if (currentCombiantion[nearestOpenAltIndex] < 0)
+                    if (currentCombination[nearestOpenAltIndex] < 0)
                     {
-                        currentCombiantion[i] = -1;
+                        currentCombination[i] = -1;
                     }
                     else
                     {
                         AlternativeBranching currBranching = dictionaryOfBranchings[nearestOpenAltIndex];
-                        Branch currBranch = currBranching.Branches[currentCombiantion[nearestOpenAltIndex]];
+                        Branch currBranch = currBranching.Branches[currentCombination[nearestOpenAltIndex]];
                         if (!currBranch.ContainsActivity((Activity)optimizationProblem.Activities[currentBranchingIndex]))
                         {
-                            currentCombiantion[i] = -1;
+                            currentCombination[i] = -1;
                         }
                     }
                 }

@@ -148,7 +148,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
 
         protected int SequenceRatio
         {
-            get { return settings.SeqeunceRatio; }
+            get { return settings.SequenceRatio; }
         }
 
         protected int AlternativeRatio

@@ -39,11 +39,11 @@ namespace SchedulingWithAlternatives.ProblemHandlers
             this.settings = settings;
             using (FileStream fs = File.Open(filePath, FileMode.Open, FileAccess.Read))
             {
-                UTF8Encoding uTF8 = new UTF8Encoding();
+                UTF8Encoding utf8Encoding = new UTF8Encoding();
                 byte[] b = new byte[fs.Length];
                 fs.Read(b, 0, (int)fs.Length);
 
-                string str = uTF8.GetString(b);
+                string str = utf8Encoding.GetString(b);
                 str = Regex.Replace(str, "\r\n", "\n");
                 string[] linesOfFile = Regex.Split(str, "\n");
                 int linePointer = 0;
@@ -282,7 +282,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
             var activity = new MultiModeActivity(id, numberOfModes, releaseTime, dueTime, tardinessCost, processingCost, schedule, this.OptimizationProblem.MinValue);
             for (int i = 0; i < numberOfModes; i++)
             {
-                activity.DeinfeMode(i, resources[i], processingTimes[i], resourceDemands[i]);
+                activity.DefineMode(i, resources[i], processingTimes[i], resourceDemands[i]);
             }
 
             return activity;
@@ -314,9 +314,9 @@ namespace SchedulingWithAlternatives.ProblemHandlers
             foreach (var activity in productOptProblem.Activities)
             {
                 var orderActivity = (Activity)activity;
-                int[] orderActivitySuccesors = orderActivity.SuccessorsIds;
+                int[] orderActivitySuccessors = orderActivity.SuccessorsIds;
                 
-                foreach (var successorActivityId in orderActivitySuccesors)
+                foreach (var successorActivityId in orderActivitySuccessors)
                 {
                     this.OptimizationProblem.AddPrecedence(activityIdDictionary[orderActivity.Id], activityIdDictionary[successorActivityId]);
                 }

@@ -145,16 +145,16 @@ namespace SchedulingWithAlternatives.SchedulingModels
         /// <param name="activitiesToExploreQueue">Queue of activities.</param>
         protected void ExploreNextActivity(Branch branch, Activity[] activities, Queue<Activity> activitiesToExploreQueue)
         {
-            Activity  nextAcitivtiy = activitiesToExploreQueue.Dequeue();
-            if (nextAcitivtiy.SuccessorsIds.Length == 0 || nextAcitivtiy.SuccessorsIds[0] == this.closeAltActivity.Id)
+            Activity nextActivity = activitiesToExploreQueue.Dequeue();
+            if (nextActivity.SuccessorsIds.Length == 0 || nextActivity.SuccessorsIds[0] == this.closeAltActivity.Id)
             {
                 return;
             }
             else
             {
-                for (int i = 0, l = nextAcitivtiy.SuccessorsIds.Length; i < l; i++)
+                for (int i = 0, l = nextActivity.SuccessorsIds.Length; i < l; i++)
                 {
-                    Activity successor = activities[nextAcitivtiy.SuccessorsIds[i]];
+                    Activity successor = activities[nextActivity.SuccessorsIds[i]];
                     if (!branch.ContainsActivity(successor))
                     {
                         activitiesToExploreQueue.Enqueue(successor);

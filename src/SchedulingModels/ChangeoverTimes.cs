@@ -81,12 +81,12 @@ namespace SchedulingWithAlternatives.SchedulingModels
 
         protected bool HasTriangularInequalityForResource(int resourceIndex)
         {
-            int numberOfActivitis = this.chot[resourceIndex].GetLength(0);
-            for (int i = 0; i < numberOfActivitis - 1; i++)
+            int numberOfActivities = this.chot[resourceIndex].GetLength(0);
+            for (int i = 0; i < numberOfActivities - 1; i++)
             {
-                for (int j = i + 1; j < numberOfActivitis; j++)
+                for (int j = i + 1; j < numberOfActivities; j++)
                 {
-                    for (int k = 0; k < numberOfActivitis; k++)
+                    for (int k = 0; k < numberOfActivities; k++)
                     {
                         if (i == k || j == k)
                         {
@@ -109,9 +109,9 @@ namespace SchedulingWithAlternatives.SchedulingModels
             return true;
         }
 
-        protected bool HasTriangularInequalityForActivities(int resourceIndex, int firstActivityIndex, int secondActivityIndex, int intermidiateActivityIndex)
+        protected bool HasTriangularInequalityForActivities(int resourceIndex, int firstActivityIndex, int secondActivityIndex, int intermediateActivityIndex)
         {
-            return this.chot[resourceIndex][firstActivityIndex, secondActivityIndex] <= this.chot[resourceIndex][firstActivityIndex, intermidiateActivityIndex] + this.chot[resourceIndex][intermidiateActivityIndex, secondActivityIndex];
+            return this.chot[resourceIndex][firstActivityIndex, secondActivityIndex] <= this.chot[resourceIndex][firstActivityIndex, intermediateActivityIndex] + this.chot[resourceIndex][intermediateActivityIndex, secondActivityIndex];
         }
     }
 }

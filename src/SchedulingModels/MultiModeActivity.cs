@@ -62,7 +62,7 @@ namespace SchedulingWithAlternatives.SchedulingModels
         /// <param name="resource">Resource.</param>
         /// <param name="resourceDemand">Resource demands.</param>
         /// <param name="processingTime">Processing time.</param>
-        public void DeinfeMode(int mode, Resource resource, int resourceDemand, int processingTime)
+        public void DefineMode(int mode, Resource resource, int resourceDemand, int processingTime)
         {
             if (mode < 0 || mode >= this.NumberOfModes)
             {

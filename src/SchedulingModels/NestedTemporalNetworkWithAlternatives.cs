@@ -709,7 +709,7 @@ namespace SchedulingWithAlternatives.SchedulingModels
                 currentPredecessor = currentNode.PredecessorId;
                 currentSuccessor = currentNode.SuccessorId;
 
-                if (i == (lengthOfQueue - 1) && IsSubseqeunceConditionSatisfied(
+                if (i == (lengthOfQueue - 1) && IsSubsequenceConditionSatisfied(
                     nestedPredecessors, nestedSuccessors, nodesToRemove, currentPredecessor, currentSuccessor))
                     break;
 
@@ -729,11 +729,11 @@ namespace SchedulingWithAlternatives.SchedulingModels
             int commonPredecessorId, int commonSuccessorId)
         {
             return ((currentNode.PredecessorId != commonPredecessorId || currentNode.SuccessorId != commonSuccessorId)
-                            && IsSubseqeunceConditionSatisfied(nestedPredecessors, nestedSuccessors,
+                            && IsSubsequenceConditionSatisfied(nestedPredecessors, nestedSuccessors,
                             nodesToRemove, commonPredecessorId, commonSuccessorId));
         }
 
-        protected bool IsSubseqeunceConditionSatisfied(List<int>[] nestedPredecessors, List<int>[] nestedSuccessors,
+        protected bool IsSubsequenceConditionSatisfied(List<int>[] nestedPredecessors, List<int>[] nestedSuccessors,
             List<LexicographicalNode> nodesToRemove, int commonPredecessorId, int commonSuccessorId)
         {
             if (nestedSuccessors[commonPredecessorId].Count == nodesToRemove.Count ||
