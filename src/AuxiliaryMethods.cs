@@ -221,8 +221,7 @@ namespace SchedulingWithAlternatives
 
         public static string GetInstanceNameString(int instanceNumber, int numberOfDigits)
         {
-            string trivialInstanceNumber = instanceNumber.ToString();
-            return "Instance" + trivialInstanceNumber.PadLeft(numberOfDigits, '0');
+            return "Instance" + instanceNumber.ToString().PadLeft(numberOfDigits, '0');
         }
 
         // Helper methods

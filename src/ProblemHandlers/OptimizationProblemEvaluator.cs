@@ -181,7 +181,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         {
             values[instanceNumber] = new double[OptimizationProblemEvaluator.NumberOfProperties];
 
-            values[instanceNumber][0] = (double)(instanceNumber + 1);
+            values[instanceNumber][0] = instanceNumber + 1;
             values[instanceNumber][1] = TotalOrderStrength;
             values[instanceNumber][2] = AverageOrderStrength;
             values[instanceNumber][3] = NumberOfAlternativeBranchings;
@@ -191,8 +191,8 @@ namespace SchedulingWithAlternatives.ProblemHandlers
             values[instanceNumber][7] = optimizationProblem.Resources.Length;
             values[instanceNumber][8] = ResourceConstraintness;
             values[instanceNumber][9] = AverageActivitySlack;
-            values[instanceNumber][10] = (double)CriticalPathLength;
-            values[instanceNumber][11] = (double)ResourceScheduleLength;
+            values[instanceNumber][10] = CriticalPathLength;
+            values[instanceNumber][11] = ResourceScheduleLength;
 
             return ConvertToFormatedString(values[instanceNumber], "iddiidiiddii") + "\r\n";
         }
@@ -447,9 +447,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 ReduceToFeasibleCombination(allCombinations[i], dictionaryOfAltBorders, dictionaryOfBranchings);
             }
 
-            int[][] uniqueCombinations = GetUniqueRows(allCombinations);
-
-            return uniqueCombinations;
+            return GetUniqueRows(allCombinations);
         }
 
         protected void ReduceToFeasibleCombination(
@@ -505,8 +503,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 }
             }
 
-            double aos = (double)numberOfPrecedences / (double)numberOfAllPairwiseIndexes;
-            return aos;
+            return (double)numberOfPrecedences / numberOfAllPairwiseIndexes;
         }
 
         protected int[] GetProcessPlan(int[] alternativeSelection)
@@ -562,7 +559,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                     currentNestedLevel++;
                     nearestOpenAltId = optimizationProblem.Ntna.NearestOpenAlts[nearestOpenAltId];
                 }
-                MaximalNestedLevel = Math.Max(MaximalNestedLevel, (double)currentNestedLevel);
+                MaximalNestedLevel = Math.Max(MaximalNestedLevel, currentNestedLevel);
             }
         }
 
@@ -728,8 +725,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 maxResourceAvailability = Math.Max(maxResourceAvailability, processingTimesSumsOnResources[i]);
             }
 
-            int estimateResult = (int)((maxPreemptionFreeBound + maxResourceAvailability) / 2.0);
-            return estimateResult;
+            return (int)((maxPreemptionFreeBound + maxResourceAvailability) / 2.0);
         }
         #endregion
     }

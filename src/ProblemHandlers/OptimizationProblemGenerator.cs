@@ -254,8 +254,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 GenerateOneInstance(i, settings);
                
                
-                string savePath = String.Empty;
-               savePath += saveFilesPath + instanceName + ".txt";
+                string savePath = saveFilesPath + instanceName + ".txt";
                 this.SaveInstance(savePath);
                 
             }
@@ -350,7 +349,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
 
                 if (demand > resourceToAdd.Capacity)
                 {
-                    demand = (int)Math.Ceiling(((double)demand / (double)DemandMax) * resourceToAdd.Capacity);
+                    demand = (int)Math.Ceiling(((double)demand / DemandMax) * resourceToAdd.Capacity);
                 }
                       
 
@@ -738,15 +737,13 @@ namespace SchedulingWithAlternatives.ProblemHandlers
             {
                 Resource resourceToCheck = (Resource)optimizationProblem.Resources[i];
 
-                int currentMaximalCompletionTime = (int)((double)resourceLoad[i] / (double)resourceToCheck.Capacity);
+                int currentMaximalCompletionTime = (int)((double)resourceLoad[i] / resourceToCheck.Capacity);
                 maximalCompletionTime = Math.Max(maximalCompletionTime, currentMaximalCompletionTime);
 
                 maximalReleaseTime = Math.Max(maximalReleaseTime, resourceLoad2[i]);
             }
 
-            int estimatedScheduleLength = (int)((maximalReleaseTime + maximalCompletionTime) / 2.0);
-         
-            return estimatedScheduleLength;
+            return (int)((maximalReleaseTime + maximalCompletionTime) / 2.0);
 
         }
 
@@ -836,10 +833,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
 
         protected string ConvertNumberToString(int number, int numberOfDigits)
         {
-            String strNumber = number.ToString();
-            strNumber = strNumber.PadLeft(numberOfDigits, '0');
-
-            return strNumber;
+            return number.ToString().PadLeft(numberOfDigits, '0');
         }
 
         protected int[] GetRandomPairOfActivities(int[] randomActivitiesIds, int activitiesIdsCounter, bool positiveTimeLag)
@@ -877,11 +871,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
                 outerIndex = tmp;
             }
 
-            int[] retVal = new int[2];
-            retVal[0] = innerIndex;
-            retVal[1] = outerIndex;
-
-            return retVal;
+            return new int[] { innerIndex, outerIndex };
         }
 
         protected bool IsTimeLagFeasible(int predecessorId, int successorId, bool positiveTimeLag)

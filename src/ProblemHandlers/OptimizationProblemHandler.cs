@@ -458,8 +458,7 @@ namespace SchedulingWithAlternatives.ProblemHandlers
 
         protected void WriteActivities(StreamWriter streamWriter)
         {
-            string numberOfActivities = this.OptimizationProblem.Activities.Length.ToString();
-            streamWriter.WriteLine(numberOfActivities);
+            streamWriter.WriteLine(this.OptimizationProblem.Activities.Length.ToString());
 
             foreach (var a in this.OptimizationProblem.Activities)
             {
