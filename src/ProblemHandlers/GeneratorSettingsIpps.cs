@@ -169,82 +169,82 @@ namespace SchedulingWithAlternatives.ProblemHandlers
         /// </summary>
         protected void CheckPositiveNumbers()
         {
-            if (this.NumberOfMachineGroups <= 0 || this.NumberOfMachineGroups <= 0)
+            if (this.NumberOfMachineGroups <= 0)
             {
                 throw new ApplicationException("Number of machine groups must be a positive integer!");
             }
 
-            if (this.NumberOfMachinesPerGroupMin <= 0 || this.NumberOfMachinesPerGroupMin <= 0)
+            if (this.NumberOfMachinesPerGroupMin <= 0)
             {
                 throw new ApplicationException("Minimal number of machines per group must be a positive integer!");
             }
 
-            if (this.NumberOfMachinesPerGroupMax <= 0 || this.NumberOfMachinesPerGroupMax <= 0)
+            if (this.NumberOfMachinesPerGroupMax <= 0)
             {
                 throw new ApplicationException("Maximal number of machines per group must be a positive integer!");
             }
 
-            if (this.NumberOfOperations <= 0 || this.NumberOfOperations<= 0)
+            if (this.NumberOfOperations <= 0)
             {
                 throw new ApplicationException("Number of operations must be a positive integer!");
             }
 
-            if(this.NumberOfPartTypes <= 0 || this.NumberOfPartTypes <= 0)
+            if (this.NumberOfPartTypes <= 0)
             {
                 throw new ApplicationException("Number of part types must be a positive integer!");
             }
 
-            if (this.OperationsPerPartMin <= 0 || this.OperationsPerPartMin <= 0)
+            if (this.OperationsPerPartMin <= 0)
             {
                 throw new ApplicationException("Minimal number of operations per part type must be a positive integer!");
             }
 
-            if (this.OperationsPerPartMax <= 0 || this.OperationsPerPartMax <= 0)
+            if (this.OperationsPerPartMax <= 0)
             {
                 throw new ApplicationException("Maximal number of operations per part type must be a positive integer!");
             }
 
-            if (this.RoutesPerPartMin <= 0 || this.RoutesPerPartMin <= 0)
+            if (this.RoutesPerPartMin <= 0)
             {
                 throw new ApplicationException("Minimal number of routes per part type must be a positive integer!");
             }
 
-            if (this.RoutesPerPartMax <= 0 || this.RoutesPerPartMax <= 0)
+            if (this.RoutesPerPartMax <= 0)
             {
                 throw new ApplicationException("Maximal number of routes per part type must be a positive integer!");
             }
 
-            if (this.NumberOfProducts <= 0 || this.NumberOfProducts <= 0)
+            if (this.NumberOfProducts <= 0)
             {
                 throw new ApplicationException("Number of products must be a positive integer!");
             }
 
-            if (this.PartTypesPerProductMin <= 0 || this.PartTypesPerProductMin <= 0)
+            if (this.PartTypesPerProductMin <= 0)
             {
                 throw new ApplicationException("Minimal number of part types per product must be a positive integer!");
             }
 
-            if (this.PartTypesPerProductMax <= 0 || this.PartTypesPerProductMax <= 0)
+            if (this.PartTypesPerProductMax <= 0)
             {
                 throw new ApplicationException("Maximal number of part types per product must be a positive integer!");
             }
 
-            if (this.BOMsPerProductMin <= 0 || this.BOMsPerProductMin <= 0)
+            if (this.BOMsPerProductMin <= 0)
             {
                 throw new ApplicationException("Minimal number of boms per product must be a positive integer!");
             }
 
-            if (this.BOMsPerProductMax <= 0 || this.BOMsPerProductMax <= 0)
+            if (this.BOMsPerProductMax <= 0)
             {
                 throw new ApplicationException("Maximal number of boms per product must be a positive integer!");
             }
 
-            if (this.PartsPerBOMMin <= 0 || this.PartsPerBOMMin <= 0)
+            if (this.PartsPerBOMMin <= 0)
             {
                 throw new ApplicationException("Minimal number of part types per bom must be a positive integer!");
             }
 
-            if (this.PartsPerBOMMax <= 0 || this.PartsPerBOMMax <= 0)
+            if (this.PartsPerBOMMax <= 0)
             {
                 throw new ApplicationException("Maximal number of part types per bom must be a positive integer!");
             }
